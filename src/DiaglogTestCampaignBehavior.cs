@@ -48,8 +48,8 @@ namespace DNDMB2
             new GameMenuOption.OnConditionDelegate(this.game_menu_wait_here_on_condition),
             (GameMenuOption.OnConsequenceDelegate)(x =>
             {
-                // Arms HourlyTick; it stays on until the player stops waiting or a party-size or
-                // leadership check turns it off.
+                // Arms HourlyTick; it stays on until the player stops waiting or a party-size,
+                // leadership or gold check turns it off.
                 this._wait_call = true;
                 this._townWaitProgressHours = 0f;
                 GameMenu.SwitchToMenu("town_call_menu");
@@ -157,7 +157,6 @@ namespace DNDMB2
             }
             if (appendnum > 0)
             {
-                PartyBase.MainParty.AddElementToMemberRoster(_wait_call_char, appendnum, false);
                 // Charm gives 1 percent off per 5 points, capped at 50 percent. Integer division
                 // rounds the discount down, e.g. cost 100 at 130 charm gives 26 off and 74 paid
                 // per troop.
@@ -169,12 +168,18 @@ namespace DNDMB2
                 int realcost = Campaign.Current.Models.PartyWageModel.GetTroopRecruitmentCost(_wait_call_char, Hero.MainHero);
                 int discun = realcost * discount / 100;
                 int costs = realcost - discun;
+                // Stops hiring and hires nothing this hour when the hero cannot pay the roll.
+                if (Hero.MainHero.Gold < appendnum * costs)
+                {
+                    InformationManager.DisplayMessage(new InformationMessage(new TextObject("已停止招募!金币不足以支付" + (appendnum * costs).ToString()).ToString(), Colors.Red));
+                    this._wait_call = false;
+                    return;
+                }
+                PartyBase.MainParty.AddElementToMemberRoster(_wait_call_char, appendnum, false);
                 MBTextManager.SetTextVariable("ARMY_NUM", appendnum);
                 MBTextManager.SetTextVariable("ARMY_NAME", _wait_call_char.Name);
                 MBTextManager.SetTextVariable("GOOD_AMOUNT", appendnum * costs);
                 MBTextManager.SetTextVariable("GOOD_AMOUNT2", appendnum * discun);
-                // Gold is paid after the troops are added and is not checked against the hero's
-                // purse here.
                 GiveGoldAction.ApplyBetweenCharacters(Hero.MainHero, (Hero)null, appendnum * costs, false);
                 InformationManager.DisplayMessage(new InformationMessage(new TextObject("{=str_town_call_army}You recruited {ARMY_NUM} {ARMY_NAME} and spent {GOOD_AMOUNT}{GOLD_ICON}(Skill Discount{GOOD_AMOUNT2}{GOLD_ICON})").ToString()));
             }
@@ -259,6 +264,12 @@ namespace DNDMB2
                             realcost = Campaign.Current.Models.PartyWageModel.GetTroopRecruitmentCost(troops, Hero.MainHero) * 2;
                             costs = realcost * discount / 100;
                             current_costs = realcost - costs;
+                            // Ends the purchase where this batch would cost more than the hero's gold.
+                            if (current_real_costs + army_num * current_costs > Hero.MainHero.Gold)
+                            {
+                                gold_got = current_real_costs;
+                                continue;
+                            }
                             opposingParty.MemberRoster.AddToCounts(troops, army_num, false, 0, 0, true, -1);
                             current_real_costs += army_num * current_costs;
                             total_discount += army_num * costs;
@@ -281,9 +292,9 @@ namespace DNDMB2
             if (!string.IsNullOrEmpty(inputText))
             {
                 // Allows only digits and whitespace under 30 characters, then requires an integer
-                // of at least 5000, the same minimum as the menu condition.
+                // from 5000, the same minimum as the menu condition, up to the hero's gold.
                 if (!inputText.Any<char>((Func<char, bool>)(c => !char.IsNumber(c) && !char.IsWhiteSpace(c))) && inputText.Length > 0 && inputText.Length < 30)
-                    return int.TryParse(inputText, out int amount) && amount >= 5000;
+                    return int.TryParse(inputText, out int amount) && amount >= 5000 && amount <= Hero.MainHero.Gold;
             }
             return false;
         }

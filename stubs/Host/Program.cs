@@ -1,5 +1,5 @@
-// Stand-in for the game program: loads the module that SubModule.xml names, does the game's part of
-// its lifecycle and plays its menus in a console, one line of input a step.
+// Stand-in for the game program: loads the module that SubModule.xml names and plays its menus in a
+// console.
 using System;
 using System.IO;
 using System.Linq;
@@ -44,7 +44,7 @@ while ((line = Console.ReadLine()) != null && line.Trim() != "quit")
     }
     else
     {
-        Console.WriteLine("Type an option's number, wait N in a wait menu, or quit.");
+        Console.WriteLine("Type a number, wait N or quit.");
     }
     Show();
 }
@@ -69,7 +69,7 @@ void Show()
     var shown = campaign.ShownOptions();
     for (int i = 0; i < shown.Count; i++)
     {
-        Console.WriteLine($"{i + 1}. {new TextObject(shown[i].Option.Text)}" + (shown[i].Args.IsEnabled ? "" : $" (disabled: {shown[i].Args.Tooltip})"));
+        Console.WriteLine($"{i + 1}. {new TextObject(shown[i].Option.Text)}");
     }
     Console.WriteLine($"Gold: {Hero.MainHero.Gold}  Party: {PartyBase.MainParty.NumberOfAllMembers}/{PartyBase.MainParty.PartySizeLimit}");
 }

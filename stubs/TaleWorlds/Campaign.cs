@@ -103,7 +103,7 @@ namespace TaleWorlds.CampaignSystem
         public bool CanMainHeroDoSettlementAction(Settlement settlement, SettlementAction action, out bool disableOption, out TextObject disabledText)
         {
             disableOption = settlement == null;
-            disabledText = new TextObject("You are not in a settlement.");
+            disabledText = null;
             return true;
         }
     }
@@ -158,15 +158,14 @@ namespace TaleWorlds.CampaignSystem
         public readonly CampaignGameStarter Starter = new CampaignGameStarter();
         public GameMenu CurrentMenu;
 
-        // A new campaign: events with no listeners, and the game's own back-streets menu.
+        // Events with no listeners, and the game's own back-streets menu.
         public Campaign()
         {
             CampaignEvents.OnSessionLaunchedEvent = new MbEvent<CampaignGameStarter>();
             CampaignEvents.HourlyTickEvent = new MbEvent();
             this.Starter.Menus["town_backstreet"] = new GameMenu { Text = "You are in the back streets of the town." };
         }
-        // Runs the module's lifecycle in the game's order, registers the behaviors it added,
-        // launches the session and opens the back streets.
+        // Runs the module's lifecycle in the game's order, then launches the session.
         public void Start(MBSubModuleBase module, bool load)
         {
             Game game = new Game { GameType = this };
@@ -190,7 +189,7 @@ namespace TaleWorlds.CampaignSystem
             this.CurrentMenu.Condition?.Invoke(new MenuCallbackArgs(this.CurrentMenu));
             return new TextObject(this.CurrentMenu.Text).ToString();
         }
-        // The current menu's options whose condition holds, each with the arguments it set.
+        // The shown options, each with the arguments its condition set.
         public List<(GameMenuOption Option, MenuCallbackArgs Args)> ShownOptions()
         {
             List<(GameMenuOption, MenuCallbackArgs)> shown = new List<(GameMenuOption, MenuCallbackArgs)>();
@@ -217,7 +216,7 @@ namespace TaleWorlds.CampaignSystem
             }
             return false;
         }
-        // Lets an hour pass: the current wait menu ticks one hour, then the hourly event is raised.
+        // The wait menu ticks one hour, then the hourly event is raised.
         public void PassHour()
         {
             this.CurrentMenu.Tick?.Invoke(new MenuCallbackArgs(this.CurrentMenu), new CampaignTime { ToHours = 1 });
@@ -226,8 +225,7 @@ namespace TaleWorlds.CampaignSystem
     }
     public static class World
     {
-        // The world data: a new campaign, two cultures, a town of the first where the hero is, the
-        // troops, the hero with the given gold and skills, and the main party.
+        // A new campaign and its world: two cultures, a town, the troops, the hero and the main party.
         public static void Build(int gold, int leadership, int charm)
         {
             CharacterObject.All.Clear();
@@ -260,10 +258,6 @@ namespace TaleWorlds.CampaignSystem.Actions
         public static void ApplyBetweenCharacters(Hero giverHero, Hero recipientHero, int amount, bool disableNotification = false)
         {
             giverHero.Gold -= amount;
-            if (recipientHero != null)
-            {
-                recipientHero.Gold += amount;
-            }
         }
     }
 }
@@ -280,7 +274,6 @@ namespace TaleWorlds.CampaignSystem.GameMenus
         public enum MenuFlags { None }
         public string Text;
         public OnConditionDelegate Condition;
-        // Set on wait menus only.
         public OnTickDelegate Tick;
         public readonly List<GameMenuOption> Options = new List<GameMenuOption>();
         public float Progress;
@@ -307,7 +300,6 @@ namespace TaleWorlds.CampaignSystem.GameMenus
         public readonly MenuContext MenuContext;
         public GameMenuOption.LeaveType optionLeaveType;
         public bool IsEnabled = true;
-        public TextObject Tooltip;
 
         public MenuCallbackArgs(GameMenu menu) { this.MenuContext = new MenuContext { GameMenu = menu }; }
     }
@@ -325,11 +317,10 @@ namespace Helpers
 {
     public static class MenuHelper
     {
-        // Sets the option's enabled state and tooltip, and gives whether it shows.
+        // Sets the option's enabled state, and gives whether it shows.
         public static bool SetOptionProperties(MenuCallbackArgs args, bool canPlayerDo, bool shouldBeDisabled, TextObject disabledText)
         {
             args.IsEnabled = !shouldBeDisabled;
-            args.Tooltip = disabledText;
             return canPlayerDo;
         }
     }

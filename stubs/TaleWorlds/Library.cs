@@ -82,7 +82,7 @@ namespace TaleWorlds.Library
             this.AffirmativeAction = affirmativeAction;
         }
     }
-    // Keeps the messages in order and the open inquiry for a console or a test to read and answer.
+    // Keeps the messages and the open inquiry for a console or a test.
     public static class InformationManager
     {
         public static readonly List<string> Messages = new List<string>();
@@ -105,7 +105,6 @@ namespace TaleWorlds.Library
             data.AffirmativeAction(text);
             return true;
         }
-        // Picks the element at index of the open selection inquiry.
         public static void AnswerSelection(int index)
         {
             MultiSelectionInquiryData data = SelectionInquiry;

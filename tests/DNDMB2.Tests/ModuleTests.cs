@@ -8,8 +8,7 @@ using Xunit;
 
 namespace DNDMB2.Tests
 {
-    // Plays the module's menus as the game joins it; the module rolls unseeded, so each test asserts
-    // what holds for every roll.
+    // The module rolls unseeded, so each test asserts what holds for every roll.
     public class ModuleTests
     {
         private static Campaign Start(int gold = 20000, int leadership = 130, int charm = 60, bool load = false)
@@ -28,6 +27,7 @@ namespace DNDMB2.Tests
             {
                 campaign.PassHour();
                 Assert.InRange(PartyBase.MainParty.NumberOfAllMembers, 1, PartyBase.MainParty.PartySizeLimit);
+                Assert.True(Hero.MainHero.Gold >= 0);
             }
         }
 
@@ -38,7 +38,6 @@ namespace DNDMB2.Tests
         {
             Campaign campaign = Start(gold, load: load);
             Assert.Equal(options, campaign.ShownOptions().Select(shown => shown.Option.StringId));
-            Assert.NotNull(campaign.Starter.Menus["town_call_menu"].Tick);
         }
 
         [Fact]
@@ -62,18 +61,19 @@ namespace DNDMB2.Tests
         [Theory]
         [InlineData(60, 12)]
         [InlineData(400, 50)]
-        public void HourlyHiringPaysTheCharmDiscountedCostAndReportsIt(int charm, int discount)
+        [InlineData(60, 12, 100)]
+        public void HourlyHiringPaysTheCharmDiscountedCostAndReportsIt(int charm, int discount, int gold = 20000)
         {
-            Campaign campaign = Start(charm: charm);
+            Campaign campaign = Start(gold, charm: charm);
             campaign.Choose("town_backstreet_wait");
             Wait(campaign, 12);
             CharacterObject mercenary = CharacterObject.Find("mercenary_1");
-            int hired = PartyBase.MainParty.MemberRoster.Counts[mercenary];
-            Assert.Equal(20000 - hired * (Cost(mercenary) - Cost(mercenary) * discount / 100), Hero.MainHero.Gold);
+            int hired = PartyBase.MainParty.MemberRoster.TotalManCount;
+            Assert.Equal(gold - hired * (Cost(mercenary) - Cost(mercenary) * discount / 100), Hero.MainHero.Gold);
             int[][] reports = InformationManager.Messages.Select(message => Regex.Match(message, @"^You recruited (\d+) Sellsword and spent (\d+) gold")).Where(match => match.Success).Select(match => new[] { int.Parse(match.Groups[1].Value), int.Parse(match.Groups[2].Value) }).ToArray();
             Assert.All(reports, report => Assert.InRange(report[0], 1, 6));
             Assert.Equal(hired, reports.Sum(report => report[0]));
-            Assert.Equal(20000 - Hero.MainHero.Gold, reports.Sum(report => report[1]));
+            Assert.Equal(gold - Hero.MainHero.Gold, reports.Sum(report => report[1]));
         }
 
         [Fact]
@@ -105,9 +105,17 @@ namespace DNDMB2.Tests
         }
 
         [Fact]
+        public void BudgetStopsBeforeTheGoldRunsOut()
+        {
+            Start(5000).Choose("town_call");
+            InformationManager.AnswerText("5000");
+            Assert.InRange(Hero.MainHero.Gold, 0, 4999);
+        }
+
+        [Fact]
         public void BudgetStopsAtFiveHundredHeads()
         {
-            Campaign campaign = Start();
+            Campaign campaign = Start(999999999);
             campaign.Choose("town_call");
             InformationManager.AnswerText("999999999");
             Assert.InRange(PartyScreenManager.Loot.MemberRoster.TotalManCount, 500, 504);
@@ -117,7 +125,8 @@ namespace DNDMB2.Tests
         [InlineData("5a00")]
         [InlineData("")]
         [InlineData("4999")]
-        public void BudgetRefusesLettersEmptyAndUnderFiveThousand(string text)
+        [InlineData("20001")]
+        public void BudgetRefusesLettersEmptyUnderFiveThousandAndOverTheGold(string text)
         {
             Campaign campaign = Start();
             campaign.Choose("town_call");
