@@ -32,8 +32,8 @@ namespace DNDMB2
 
         public override void RegisterEvents()
         {
-            CampaignEvents.OnSessionLaunchedEvent.AddNonSerializedListener(this, new Action<CampaignGameStarter>(this.OnSessionLaunched));
-            CampaignEvents.HourlyTickEvent.AddNonSerializedListener(this, new Action(this.HourlyTick));
+            CampaignEvents.OnSessionLaunchedEvent.AddNonSerializedListener(this, this.OnSessionLaunched);
+            CampaignEvents.HourlyTickEvent.AddNonSerializedListener(this, this.HourlyTick);
         }
         /// <summary>
         /// Empty on purpose: the chosen troop and wait flag are not persisted across saves.
@@ -45,23 +45,23 @@ namespace DNDMB2
             "town_backstreet",
             "town_backstreet_wait",
             "{=str_town_wait}Wait here for some time",
-            new GameMenuOption.OnConditionDelegate(this.game_menu_wait_here_on_condition),
-            (GameMenuOption.OnConsequenceDelegate)(x =>
+            this.game_menu_wait_here_on_condition,
+            x =>
             {
                 // Arms HourlyTick; it stays on until the player stops waiting or a party-size,
                 // leadership or gold check turns it off.
                 this._wait_call = true;
                 this._townWaitProgressHours = 0f;
                 GameMenu.SwitchToMenu("town_call_menu");
-            }),false,-1,false);
+            },false,-1,false);
             // Wait menu sized for 24 hours; the tick below drives its progress bar against that
             // same 24.
             campaignGameStarter.AddWaitGameMenu("town_call_menu",
             "{=ydbVysqv}You are waiting in {CURRENT_SETTLEMENT}.",
-            (OnInitDelegate)null,
-            new OnConditionDelegate(this.game_menu_town_wait_on_condition),
-            (OnConsequenceDelegate)null,
-            new OnTickDelegate(this.town_call_wait_tick),
+            null,
+            this.game_menu_town_wait_on_condition,
+            null,
+            this.town_call_wait_tick,
             GameMenu.MenuAndOptionType.WaitMenuShowProgressAndHoursOption
             ,GameOverlays.MenuOverlayType.SettlementWithBoth, 24f
             ,GameMenu.MenuFlags.None
@@ -69,24 +69,24 @@ namespace DNDMB2
             campaignGameStarter.AddGameMenuOption("town_call_menu",
             "town_call_wait_leave",
             "{=UqDNAZqM}Stop waiting",
-            new GameMenuOption.OnConditionDelegate(this.game_menu_stop_waiting_at_town_on_condition),
-            (GameMenuOption.OnConsequenceDelegate)(args =>
+            this.game_menu_stop_waiting_at_town_on_condition,
+            args =>
             {
                 this._wait_call = false;
                 GameMenu.SwitchToMenu("town_backstreet");
-            }), true);
+            }, true);
             // Both notice options share the 5000-gold condition: this one buys with a typed sum,
             // the next changes the hourly troop type.
             campaignGameStarter.AddGameMenuOption("town_backstreet",
             "town_call",
             "{=str_town_call}Recruitment notice",
-            new GameMenuOption.OnConditionDelegate(this.C_town_call),
-            new GameMenuOption.OnConsequenceDelegate(this.C_town_call_info));
+            this.C_town_call,
+            this.C_town_call_info);
             campaignGameStarter.AddGameMenuOption("town_backstreet",
             "town_call2",
             "{=str_town_call2}Recruitment notice",
-            new GameMenuOption.OnConditionDelegate(this.C_town_call),
-            new GameMenuOption.OnConsequenceDelegate(this.C_town_call_info2));
+            this.C_town_call,
+            this.C_town_call_info2);
         }
         private void town_call_wait_tick(MenuCallbackArgs args, CampaignTime campaignTime)
         {
@@ -113,7 +113,7 @@ namespace DNDMB2
         private void HourlyTick()
         {
             // Runs every campaign hour, but hires only while the wait menu has set the flag.
-            if (_wait_call != true) { return; }
+            if (!this._wait_call) { return; }
             Random rand = new Random();
 
             int appendnum = 0;
@@ -180,7 +180,7 @@ namespace DNDMB2
                 MBTextManager.SetTextVariable("ARMY_NAME", _wait_call_char.Name);
                 MBTextManager.SetTextVariable("GOOD_AMOUNT", appendnum * costs);
                 MBTextManager.SetTextVariable("GOOD_AMOUNT2", appendnum * discun);
-                GiveGoldAction.ApplyBetweenCharacters(Hero.MainHero, (Hero)null, appendnum * costs, false);
+                GiveGoldAction.ApplyBetweenCharacters(Hero.MainHero, null, appendnum * costs, false);
                 InformationManager.DisplayMessage(new InformationMessage(new TextObject("{=str_town_call_army}You recruited {ARMY_NUM} {ARMY_NAME} and spent {GOOD_AMOUNT}{GOLD_ICON}(Skill Discount{GOOD_AMOUNT2}{GOLD_ICON})").ToString()));
             }
             else
@@ -195,7 +195,7 @@ namespace DNDMB2
         }
         private void C_town_call_info(MenuCallbackArgs args)
         {
-            InformationManager.ShowTextInquiry(new TextInquiryData(new TextObject("{=str_town_info1}T1").ToString(), new TextObject("{=str_town_info2}T2").ToString(), true, true, new TextObject("{=WiNRdfsm}Done").ToString(), new TextObject("{=3CpNUnVl}Cancel").ToString(), new Action<string>(this.C_town_call2), (Action)null, false, new Func<string, bool>(this.C_town_isnum)));
+            InformationManager.ShowTextInquiry(new TextInquiryData(new TextObject("{=str_town_info1}T1").ToString(), new TextObject("{=str_town_info2}T2").ToString(), true, true, new TextObject("{=WiNRdfsm}Done").ToString(), new TextObject("{=3CpNUnVl}Cancel").ToString(), this.C_town_call2, null, false, this.C_town_isnum));
         }
         private void C_town_call_info2(MenuCallbackArgs args)
         {
@@ -203,14 +203,14 @@ namespace DNDMB2
             List<InquiryElement> inquiryElements = new List<InquiryElement>();
             // Lists soldiers of level 6 or more from the settlement's culture, sorted by Id so the
             // order stays stable.
-            foreach (CharacterObject troops in (from z in CharacterObject.FindAll((CharacterObject character) => character.Level >= 6 & character.Occupation == Occupation.Soldier & character.Culture == cl).ToList<CharacterObject>() orderby z.Id
-                                                select z).ToList<CharacterObject>())
+            foreach (CharacterObject troops in (from z in CharacterObject.FindAll((CharacterObject character) => character.Level >= 6 & character.Occupation == Occupation.Soldier & character.Culture == cl) orderby z.Id
+                                                select z).ToList())
             {
                 int recruitmentCost = Campaign.Current.Models.PartyWageModel.GetTroopRecruitmentCost(troops, Hero.MainHero);
                 inquiryElements.Add(new InquiryElement(troops.StringId, troops.Name.ToString() + "[费用:" + recruitmentCost.ToString() + "]", new ImageIdentifier(CharacterCode.CreateFrom(troops))));
             }
             // Only one choice is allowed, so the handler reads just the first element.
-            InformationManager.ShowMultiSelectionInquiry(new MultiSelectionInquiryData(new TextObject("{=str_town_info3}T1").ToString(), new TextObject("{=str_town_info4}T2").ToString(), inquiryElements, true, 1, new TextObject("{=Giblfhdx}DONE").ToString(), "", new Action<List<InquiryElement>>(this.C_town_call3), (Action<List<InquiryElement>>)null));
+            InformationManager.ShowMultiSelectionInquiry(new MultiSelectionInquiryData(new TextObject("{=str_town_info3}T1").ToString(), new TextObject("{=str_town_info4}T2").ToString(), inquiryElements, true, 1, new TextObject("{=Giblfhdx}DONE").ToString(), "", this.C_town_call3, null));
         }
         private void C_town_call3(List<InquiryElement> element)
         {
@@ -238,7 +238,7 @@ namespace DNDMB2
             int discount = (int)Math.Floor((double)Hero.MainHero.GetSkillValue(DefaultSkills.Charm)/ 3);
             if (discount > 80){discount = 80;}
 
-            List<CharacterObject> list = (from character in CharacterObject.FindAll((CharacterObject character) => character.Level >= 26 & character.Occupation == Occupation.Soldier) select character).ToList();
+            List<CharacterObject> list = CharacterObject.FindAll((CharacterObject character) => character.Level >= 26 & character.Occupation == Occupation.Soldier).ToList();
             // Loops over every soldier of level 26 or more until the budget or head cap is
             // reached. Each troop type rolls from -5 to 4 and is bought only on a positive roll,
             // so a batch can overshoot the budget.
@@ -282,7 +282,7 @@ namespace DNDMB2
             MBTextManager.SetTextVariable("GOOD_AMOUNT", current_real_costs);
             MBTextManager.SetTextVariable("GOOD_AMOUNT2", total_discount);
             InformationManager.DisplayMessage(new InformationMessage(new TextObject("{=str_town_call_army_over}You recruited {ARMY_NUM} Soldier and spent {GOOD_AMOUNT}{GOLD_ICON}(Skill Discount{GOOD_AMOUNT2}{GOLD_ICON})").ToString()));
-            GiveGoldAction.ApplyBetweenCharacters(Hero.MainHero, (Hero)null, current_real_costs, false);
+            GiveGoldAction.ApplyBetweenCharacters(Hero.MainHero, null, current_real_costs, false);
             // The bought troops are placed in a temporary party and offered through the loot
             // screen, so the player chooses which to take after paying.
             PartyScreenManager.OpenScreenAsLoot(opposingParty);
@@ -293,7 +293,7 @@ namespace DNDMB2
             {
                 // Allows only digits and whitespace under 30 characters, then requires an integer
                 // from 5000, the same minimum as the menu condition, up to the hero's gold.
-                if (!inputText.Any<char>((Func<char, bool>)(c => !char.IsNumber(c) && !char.IsWhiteSpace(c))) && inputText.Length > 0 && inputText.Length < 30)
+                if (!inputText.Any(c => !char.IsNumber(c) && !char.IsWhiteSpace(c)) && inputText.Length > 0 && inputText.Length < 30)
                     return int.TryParse(inputText, out int amount) && amount >= 5000 && amount <= Hero.MainHero.Gold;
             }
             return false;
