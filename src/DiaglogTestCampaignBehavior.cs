@@ -99,9 +99,9 @@ namespace DNDMB2
         {
             TextObject disabledText;
             bool isDisabled;
-            bool flag = Campaign.Current.Models.SettlementAccessModel.CanMainHeroDoSettlementAction(Settlement.CurrentSettlement, SettlementAccessModel.SettlementAction.WaitInSettlement, out isDisabled, out disabledText);
+            bool canWait = Campaign.Current.Models.SettlementAccessModel.CanMainHeroDoSettlementAction(Settlement.CurrentSettlement, SettlementAccessModel.SettlementAction.WaitInSettlement, out isDisabled, out disabledText);
             args.optionLeaveType = GameMenuOption.LeaveType.Wait;
-            return Helpers.MenuHelper.SetOptionProperties(args, flag, isDisabled, disabledText);
+            return Helpers.MenuHelper.SetOptionProperties(args, canWait, isDisabled, disabledText);
         }
         private bool game_menu_town_wait_on_condition(MenuCallbackArgs args)
         {
@@ -117,14 +117,14 @@ namespace DNDMB2
             Random rand = new Random();
 
             int appendnum = 0;
-            int maxnum_i =Hero.MainHero.GetSkillValue(DefaultSkills.Leadership);
+            int leadership =Hero.MainHero.GetSkillValue(DefaultSkills.Leadership);
             // One point of recruiting capacity per 20 leadership, capped at 10, e.g. 130
             // leadership gives 6.
-            int maxnum = (int)Math.Floor((double)maxnum_i / 20);
-            int maxnum_per_tier = 10;
-            if (maxnum > maxnum_per_tier)
+            int maxnum = (int)Math.Floor((double)leadership / 20);
+            int maxnum_cap = 10;
+            if (maxnum > maxnum_cap)
             {
-                maxnum = maxnum_per_tier;
+                maxnum = maxnum_cap;
             }
             int unit_tier = _wait_call_char.Tier;
             // The lower bound drops with tier and rises with capacity but stays at most -1.
@@ -151,7 +151,7 @@ namespace DNDMB2
             // leadership per tier; without it waiting stops.
             if (unit_tier >= 3 & maxnum < unit_tier)
             {
-                InformationManager.DisplayMessage(new InformationMessage(new TextObject("统御技能" + maxnum_i.ToString() + "不足以招募" + _wait_call_char.Name.ToString()+",至少需要"+(_wait_call_char.Tier * 20).ToString()).ToString(), Colors.Red));
+                InformationManager.DisplayMessage(new InformationMessage(new TextObject("统御技能" + leadership.ToString() + "不足以招募" + _wait_call_char.Name.ToString()+",至少需要"+(_wait_call_char.Tier * 20).ToString()).ToString(), Colors.Red));
                 this._wait_call = false;
                 appendnum = 0;
             }
@@ -166,8 +166,8 @@ namespace DNDMB2
                     discount = 50;
                 }
                 int realcost = Campaign.Current.Models.PartyWageModel.GetTroopRecruitmentCost(_wait_call_char, Hero.MainHero);
-                int discun = realcost * discount / 100;
-                int costs = realcost - discun;
+                int discount_cost = realcost * discount / 100;
+                int costs = realcost - discount_cost;
                 // Stops hiring and hires nothing this hour when the hero cannot pay the roll.
                 if (Hero.MainHero.Gold < appendnum * costs)
                 {
@@ -179,7 +179,7 @@ namespace DNDMB2
                 MBTextManager.SetTextVariable("ARMY_NUM", appendnum);
                 MBTextManager.SetTextVariable("ARMY_NAME", _wait_call_char.Name);
                 MBTextManager.SetTextVariable("GOOD_AMOUNT", appendnum * costs);
-                MBTextManager.SetTextVariable("GOOD_AMOUNT2", appendnum * discun);
+                MBTextManager.SetTextVariable("GOOD_AMOUNT2", appendnum * discount_cost);
                 GiveGoldAction.ApplyBetweenCharacters(Hero.MainHero, null, appendnum * costs, false);
                 InformationManager.DisplayMessage(new InformationMessage(new TextObject("{=str_town_call_army}You recruited {ARMY_NUM} {ARMY_NAME} and spent {GOOD_AMOUNT}{GOLD_ICON}(Skill Discount{GOOD_AMOUNT2}{GOLD_ICON})").ToString()));
             }
@@ -214,22 +214,22 @@ namespace DNDMB2
         }
         private void C_town_call3(List<InquiryElement> element)
         {
-            CharacterObject _my_wait_call_char=CharacterObject.Find(element.First().Identifier as string);
-            InformationManager.DisplayMessage(new InformationMessage("已将招募兵种从[" + _wait_call_char.Name.ToString() + "]改为["+ _my_wait_call_char.Name.ToString() + "]", Colors.Red));
-            this._wait_call_char = _my_wait_call_char;
+            CharacterObject new_wait_call_char=CharacterObject.Find(element.First().Identifier as string);
+            InformationManager.DisplayMessage(new InformationMessage("已将招募兵种从[" + _wait_call_char.Name.ToString() + "]改为["+ new_wait_call_char.Name.ToString() + "]", Colors.Red));
+            this._wait_call_char = new_wait_call_char;
         }
         private void C_town_call2(string val)
         {
             // The input has passed C_town_isnum, so it parses as an integer of at least 5000.
-            int gold_got = Convert.ToInt32(val);
-            PartyBase opposingParty = new PartyBase(MobileParty.Create("town_army_template"));
+            int budget = Convert.ToInt32(val);
+            PartyBase lootParty = new PartyBase(MobileParty.Create("town_army_template"));
             Random rand = new Random();
             // Caps the purchase at 500 troops, though one batch can pass the cap by up to 4.
             int troopnum = 500;
-            int numnum = 0;
+            int bought_num = 0;
             int army_num = 0;
             int realcost = 0;
-            int costs = 0;
+            int discount_cost = 0;
             int current_costs = 0;
             int current_real_costs = 0;
             int total_discount = 0;
@@ -242,16 +242,16 @@ namespace DNDMB2
             // Loops over every soldier of level 26 or more until the budget or head cap is
             // reached. Each troop type rolls from -5 to 4 and is bought only on a positive roll,
             // so a batch can overshoot the budget.
-            while (current_real_costs < gold_got & numnum < troopnum)
+            while (current_real_costs < budget & bought_num < troopnum)
             {
                 foreach (CharacterObject troops in list)
                 {
-                    if (current_real_costs >= gold_got)
+                    if (current_real_costs >= budget)
                     {
                         InformationManager.DisplayMessage(new InformationMessage(new TextObject("{=str_town_call_army_maxcost}Your recruitment costs are exhausted!").ToString()));
                         break;
                     }
-                    if (numnum >= troopnum)
+                    if (bought_num >= troopnum)
                     {
                         InformationManager.DisplayMessage(new InformationMessage(new TextObject("{=str_town_call_army_max}You have recruited enough people!").ToString()));
                         break;
@@ -262,30 +262,30 @@ namespace DNDMB2
                         if (army_num > 0)
                         {
                             realcost = Campaign.Current.Models.PartyWageModel.GetTroopRecruitmentCost(troops, Hero.MainHero) * 2;
-                            costs = realcost * discount / 100;
-                            current_costs = realcost - costs;
+                            discount_cost = realcost * discount / 100;
+                            current_costs = realcost - discount_cost;
                             // Ends the purchase where this batch would cost more than the hero's gold.
                             if (current_real_costs + army_num * current_costs > Hero.MainHero.Gold)
                             {
-                                gold_got = current_real_costs;
+                                budget = current_real_costs;
                                 continue;
                             }
-                            opposingParty.MemberRoster.AddToCounts(troops, army_num, false, 0, 0, true, -1);
+                            lootParty.MemberRoster.AddToCounts(troops, army_num, false, 0, 0, true, -1);
                             current_real_costs += army_num * current_costs;
-                            total_discount += army_num * costs;
-                            numnum += army_num;
+                            total_discount += army_num * discount_cost;
+                            bought_num += army_num;
                         }
                     }
                 }
             }
-            MBTextManager.SetTextVariable("ARMY_NUM", numnum);
+            MBTextManager.SetTextVariable("ARMY_NUM", bought_num);
             MBTextManager.SetTextVariable("GOOD_AMOUNT", current_real_costs);
             MBTextManager.SetTextVariable("GOOD_AMOUNT2", total_discount);
             InformationManager.DisplayMessage(new InformationMessage(new TextObject("{=str_town_call_army_over}You recruited {ARMY_NUM} Soldier and spent {GOOD_AMOUNT}{GOLD_ICON}(Skill Discount{GOOD_AMOUNT2}{GOLD_ICON})").ToString()));
             GiveGoldAction.ApplyBetweenCharacters(Hero.MainHero, null, current_real_costs, false);
             // The bought troops are placed in a temporary party and offered through the loot
             // screen, so the player chooses which to take after paying.
-            PartyScreenManager.OpenScreenAsLoot(opposingParty);
+            PartyScreenManager.OpenScreenAsLoot(lootParty);
         }
         private bool C_town_isnum(string inputText)
         {
