@@ -20,7 +20,7 @@ namespace DNDMB2
     {
         /// <summary>
         /// Default troop for hourly hiring until the player picks another; it is replaced only by
-        /// C_town_call3.
+        /// C_town_call_pick.
         /// </summary>
         private CharacterObject _wait_call_char = CharacterObject.Find("mercenary_1");
         private bool _wait_call;
@@ -195,7 +195,7 @@ namespace DNDMB2
         }
         private void C_town_call_info(MenuCallbackArgs args)
         {
-            InformationManager.ShowTextInquiry(new TextInquiryData(new TextObject("{=str_town_info1}T1").ToString(), new TextObject("{=str_town_info2}T2").ToString(), true, true, new TextObject("{=WiNRdfsm}Done").ToString(), new TextObject("{=3CpNUnVl}Cancel").ToString(), this.C_town_call2, null, false, this.C_town_isnum));
+            InformationManager.ShowTextInquiry(new TextInquiryData(new TextObject("{=str_town_info1}T1").ToString(), new TextObject("{=str_town_info2}T2").ToString(), true, true, new TextObject("{=WiNRdfsm}Done").ToString(), new TextObject("{=3CpNUnVl}Cancel").ToString(), this.C_town_call_buy, null, false, this.C_town_isnum));
         }
         private void C_town_call_info2(MenuCallbackArgs args)
         {
@@ -210,15 +210,15 @@ namespace DNDMB2
                 inquiryElements.Add(new InquiryElement(troops.StringId, troops.Name.ToString() + "[费用:" + recruitmentCost.ToString() + "]", new ImageIdentifier(CharacterCode.CreateFrom(troops))));
             }
             // Only one choice is allowed, so the handler reads just the first element.
-            InformationManager.ShowMultiSelectionInquiry(new MultiSelectionInquiryData(new TextObject("{=str_town_info3}T1").ToString(), new TextObject("{=str_town_info4}T2").ToString(), inquiryElements, true, 1, new TextObject("{=Giblfhdx}DONE").ToString(), "", this.C_town_call3, null));
+            InformationManager.ShowMultiSelectionInquiry(new MultiSelectionInquiryData(new TextObject("{=str_town_info3}T1").ToString(), new TextObject("{=str_town_info4}T2").ToString(), inquiryElements, true, 1, new TextObject("{=Giblfhdx}DONE").ToString(), "", this.C_town_call_pick, null));
         }
-        private void C_town_call3(List<InquiryElement> element)
+        private void C_town_call_pick(List<InquiryElement> element)
         {
             CharacterObject new_wait_call_char=CharacterObject.Find(element.First().Identifier as string);
             InformationManager.DisplayMessage(new InformationMessage("已将招募兵种从[" + _wait_call_char.Name.ToString() + "]改为["+ new_wait_call_char.Name.ToString() + "]", Colors.Red));
             this._wait_call_char = new_wait_call_char;
         }
-        private void C_town_call2(string val)
+        private void C_town_call_buy(string val)
         {
             // The input has passed C_town_isnum, so it parses as an integer of at least 5000.
             int budget = Convert.ToInt32(val);
